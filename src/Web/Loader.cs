@@ -78,7 +78,7 @@ namespace ObvaNex.Web
             TimerExpiredEvent.SafeCall();
         }
 
-        void SaveExpireTime()
+        protected void SaveExpireTime()
         {
             if (string.IsNullOrEmpty(m_serializeExpireTimeKey) == false)
             {
@@ -103,8 +103,7 @@ namespace ObvaNex.Web
                 return string.Format("{0}/{1}.json?{2}", Core.Instance.Url, m_serializeCacheKey, DateTime.Now.Ticks);
             }
 
-            // No slash between Url and PlatformStr here, unlike the single-platform format.
-            return string.Format("{0}{1}/{2}.json?{3}", Core.Instance.Url, Core.Instance.PlatformStr, m_serializeCacheKey, DateTime.Now.Ticks);
+            return string.Format("{0}/{1}/{2}.json?{3}", Core.Instance.Url, Core.Instance.PlatformStr, m_serializeCacheKey, DateTime.Now.Ticks);
         }
 
         public static string LoadData(string path, DataLocation location, DataEvent completeCallback = null)
