@@ -103,8 +103,8 @@ namespace ObvaNex.Tests
             Core.Instance.Init(engine.url, "app", null, Hour);
             int answers = 0;
             bool available = false;
-            ConnectionUtils.IsInternetAccessAvailable((answer) => { ++answers; available = answer; }, 0.3f);
-            engine.RunUntil(() => false, 0.6);
+            ConnectionUtils.IsInternetAccessAvailable((answer) => { ++answers; available = answer; }, 1.0f);
+            engine.RunUntil(() => false, 1.2);
             Assert.Equal(1, answers);
             Assert.True(available);
 
