@@ -45,7 +45,7 @@ namespace ObvaNex.Tests
 
             foreach (string served in new string[] { "{broken", null })
             {
-                engine.files.Remove("/app/kept.json");
+                engine.files.TryRemove("/app/kept.json", out _);
                 if (served != null)
                     engine.files["/app/kept.json"] = served;
                 Config result = null;

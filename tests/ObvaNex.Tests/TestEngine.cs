@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -25,7 +26,7 @@ namespace ObvaNex.Tests
         readonly List<string> m_requests = new List<string>();
 
         public readonly MonoBehaviour owner = new GameObject("owner").AddComponent<MonoBehaviour>();
-        public readonly Dictionary<string, string> files = new Dictionary<string, string>();
+        public readonly ConcurrentDictionary<string, string> files = new ConcurrentDictionary<string, string>();
         public readonly string url = "http://127.0.0.1:" + FreePort();
 
         public TestEngine()
@@ -66,10 +67,10 @@ namespace ObvaNex.Tests
                     return;
                 }
                 string body;
+                files.TryGetValue(context.Request.Url.AbsolutePath, out body);
                 lock (m_requests)
                 {
                     m_requests.Add(context.Request.Url.AbsolutePath);
-                    files.TryGetValue(context.Request.Url.AbsolutePath, out body);
                 }
                 context.Response.StatusCode = body == null ? 404 : 200;
                 context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body ?? "not found"));
