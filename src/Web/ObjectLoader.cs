@@ -65,8 +65,8 @@ namespace ObvaNex.Web
                 else
                 {
                     Core.Instance.Debug("internet - NOT Available");
-                    // Without connectivity listeners get null, not the cached object.
-                    LoadedEvent.Call(null);
+                    // Without connectivity listeners get the cached or default object.
+                    LoadedEvent.Call(m_obj);
                 }
             }, 2.0f /* timeout */);
         }

@@ -59,20 +59,20 @@ namespace ObvaNex.Tests
         }
 
         [Fact]
-        public void OfflineRaisesLoadedEventWithNullAndKeepsTheCache()
+        public void OfflineRaisesLoadedEventWithTheCachedObject()
         {
             using TestEngine engine = new TestEngine();
             Core.Instance.Init("http://127.0.0.1:" + TestEngine.FreePort(), "app", null, Hour);
             ObjectLoader<Config> loader = new ObjectLoader<Config>("offline", TimeSpan.Zero);
             loader.SaveToCache(new Config { version = 5 });
             bool raised = false;
-            Config loaded = new Config();
+            Config loaded = null;
             loader.LoadedEvent += (config) => { raised = true; loaded = config; };
 
             loader.Load();
 
             Assert.True(engine.RunUntil(() => raised));
-            Assert.Null(loaded);
+            Assert.Equal(5, loaded.version);
             Assert.Equal(5, loader.LoadFromCache<Config>().version);
         }
 
