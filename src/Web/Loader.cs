@@ -21,7 +21,7 @@ namespace ObvaNex.Web
         public Action TimerExpiredEvent;
         string m_serializeCacheKey;
         string m_serializeExpireTimeKey;
-        protected LongPeriodExpireTimer m_expireTime;
+        protected LongPeriodExpireTimer m_expireTimer;
         protected TimeSpan? m_expireInterval;
         public delegate void DataEvent(string key, string data, int error);
 
@@ -37,20 +37,20 @@ namespace ObvaNex.Web
             {
                 m_serializeExpireTimeKey = m_serializeCacheKey + "_expireTime";
                 m_expireInterval = interval;
-                m_expireTime = new LongPeriodExpireTimer();
+                m_expireTimer = new LongPeriodExpireTimer();
                 if (TryCatchObscuredPrefs.HasKey(m_serializeExpireTimeKey))
                 {
                     // Restores the persisted expiry so the refresh schedule carries over between
                     // sessions.
-                    m_expireTime.expireTime = TryCatchObscuredPrefs.GetDouble(m_serializeExpireTimeKey);
+                    m_expireTimer.expireTime = TryCatchObscuredPrefs.GetDouble(m_serializeExpireTimeKey);
                 }
                 else
                 {
                     // Zero marks the cache as expired on first run, forcing a server load.
-                    m_expireTime.expireTime = 0.0;
+                    m_expireTimer.expireTime = 0.0;
                     SaveExpireTime();
                 }
-                m_expireTime.timerIntervalExpireEvent += ExpireTimeIntervalExpired;
+                m_expireTimer.timerIntervalExpireEvent += ExpireTimeIntervalExpired;
             }
         }
 
@@ -60,7 +60,7 @@ namespace ObvaNex.Web
         {
             get
             {
-                return m_expireTime != null && m_expireTime.expired;
+                return m_expireTimer != null && m_expireTimer.expired;
             }
         }
 
@@ -82,7 +82,7 @@ namespace ObvaNex.Web
         {
             if (string.IsNullOrEmpty(m_serializeExpireTimeKey) == false)
             {
-                TryCatchObscuredPrefs.SetDoubleAndSave(m_serializeExpireTimeKey, m_expireTime.expireTime);
+                TryCatchObscuredPrefs.SetDoubleAndSave(m_serializeExpireTimeKey, m_expireTimer.expireTime);
             }
         }
 

@@ -43,7 +43,7 @@ namespace ObvaNex.Web
             {
                 // The next expiry is set before the request, so a failed load still waits a full
                 // interval before retrying.
-                m_expireTime.SetExpireTimeByInterval(m_expireInterval.Value);
+                m_expireTimer.SetExpireTimeByInterval(m_expireInterval.Value);
                 SaveExpireTime();
             }
             // check internet connection
