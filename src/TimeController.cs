@@ -13,18 +13,18 @@ namespace ObvaNex
         /// <summary>
         /// Callbacks due on the main loop, drained in Update.
         /// </summary>
-        static List<ActionHolder> m_callbacks = new List<ActionHolder>();
+        static List<ActionHolder> s_callbacks = new List<ActionHolder>();
         /// <summary>
-        /// Callbacks queued from other threads; Update moves them to m_callbacks under a lock.
+        /// Callbacks queued from other threads; Update moves them to s_callbacks under a lock.
         /// </summary>
-        static List<ActionHolder> m_syncCallbacks = new List<ActionHolder>();
+        static List<ActionHolder> s_syncCallbacks = new List<ActionHolder>();
 
         /// <summary>
         /// Coroutine start and stop requests are buffered and applied in Update, because
         /// StartCoroutine needs the owning MonoBehaviour.
         /// </summary>
-        static List<IEnumerator> m_coroutinesToStart = new List<IEnumerator>();
-        static List<IEnumerator> m_coroutinesToStop = new List<IEnumerator>();
+        static List<IEnumerator> s_coroutinesToStart = new List<IEnumerator>();
+        static List<IEnumerator> s_coroutinesToStop = new List<IEnumerator>();
 
         public static Action onApplicationQuit;
         public static Action onUpdate;
@@ -46,7 +46,7 @@ namespace ObvaNex
 			// pauses.
 			ActionHolder holder = new ActionHolder(Time.realtimeSinceStartup + delay, callback);
 			// main thread case - we can safe operate with collections
-			m_callbacks.Add(holder);
+			s_callbacks.Add(holder);
 
             return holder;
         }
@@ -65,7 +65,7 @@ namespace ObvaNex
             }
 
 			// main thread case - we can safe operate with collections
-			m_coroutinesToStart.Add(coroutine);
+			s_coroutinesToStart.Add(coroutine);
 
             return coroutine;
         }
@@ -82,7 +82,7 @@ namespace ObvaNex
             }
 			// A coroutine queued to stop in the same frame it was queued to start is started
 			// first, then stopped.
-			m_coroutinesToStop.Add(coroutine);
+			s_coroutinesToStop.Add(coroutine);
         }
 
 		public void OnApplicationQuit()
@@ -94,26 +94,26 @@ namespace ObvaNex
 		public void Update(MonoBehaviour owner)
         {
             // We should't add callbacks in these threads, so we need to put them in main thread
-            if (m_syncCallbacks.Count > 0)
+            if (s_syncCallbacks.Count > 0)
             {
                 // Count is read before locking; a callback added just after the check waits until
                 // the next frame.
-                lock (m_syncCallbacks)
+                lock (s_syncCallbacks)
                 {
-                    m_callbacks.AddRange(m_syncCallbacks);
-                    m_syncCallbacks.Clear();
+                    s_callbacks.AddRange(s_syncCallbacks);
+                    s_syncCallbacks.Clear();
                 }
             }
 
             // process callbacks if any
-            if (m_callbacks.Count > 0)
+            if (s_callbacks.Count > 0)
             {
                 // create temp list have no synch issues with callbacks chains
                 // eg: callback with delay==0 will be able to add new callback
                 List<ActionHolder> tmpCallbacks = new List<ActionHolder>();
                 // Iterating a copy lets callbacks add or remove callbacks without invalidating the
                 // enumeration.
-                tmpCallbacks.AddRange(m_callbacks);
+                tmpCallbacks.AddRange(s_callbacks);
 
                 foreach (ActionHolder holder in tmpCallbacks)
                 {
@@ -122,7 +122,7 @@ namespace ObvaNex
                         continue;
 
                     // remove callback before call
-                    m_callbacks.Remove(holder);
+                    s_callbacks.Remove(holder);
 
                     //and call it
                     holder.Call();
@@ -130,24 +130,24 @@ namespace ObvaNex
             }
 
 			// process coroutines if any
-            if (m_coroutinesToStart.Count > 0)
+            if (s_coroutinesToStart.Count > 0)
             {
                 // Starts run before stops, so a restart request in one frame stops the old
                 // enumerator after the new one has started.
-                for (int i = 0; i < m_coroutinesToStart.Count; ++i)
+                for (int i = 0; i < s_coroutinesToStart.Count; ++i)
                 {
-                    owner.StartCoroutine(m_coroutinesToStart[i]);
+                    owner.StartCoroutine(s_coroutinesToStart[i]);
                 }
-                m_coroutinesToStart.Clear();
+                s_coroutinesToStart.Clear();
             }
 
-            if (m_coroutinesToStop.Count > 0)
+            if (s_coroutinesToStop.Count > 0)
             {
-                for (int i = 0; i < m_coroutinesToStop.Count; ++i)
+                for (int i = 0; i < s_coroutinesToStop.Count; ++i)
                 {
-                    owner.StopCoroutine(m_coroutinesToStop[i]);
+                    owner.StopCoroutine(s_coroutinesToStop[i]);
                 }
-                m_coroutinesToStop.Clear();
+                s_coroutinesToStop.Clear();
             }
 
             onUpdate.Call();

@@ -9,14 +9,14 @@ namespace ObvaNex
         /// <summary>
         /// Wall-clock seconds at class load, used as the base for CurrentTime.
         /// </summary>
-        static readonly double m_startInSeconds;
+        static readonly double s_startInSeconds;
 
         static TimerUtils()
         {
-            m_startInSeconds = DateTimeToSeconds(DateTime.Now);
+            s_startInSeconds = DateTimeToSeconds(DateTime.Now);
         }
 
-        public static double StartTime { get { return m_startInSeconds; } }
+        public static double StartTime { get { return s_startInSeconds; } }
         /// <summary>
         /// Game time is added to the start time, so the value does not advance while Time.time is
         /// paused or scaled.
