@@ -4,8 +4,6 @@ namespace ObvaNex
 {
     class TimerUtils
     {
-		private const char Dot = '.';
-
         /// <summary>
         /// Wall-clock seconds at class load, used as the base for CurrentTime.
         /// </summary>
@@ -32,8 +30,7 @@ namespace ObvaNex
         public static DateTime SecondsToDateTime(double seconds)
         {
             // Starts from DateTime.MinValue, the same origin DateTimeToSeconds measures from.
-            DateTime dateTime = new DateTime();
-			return dateTime.Add(TimeSpan.FromSeconds(seconds));
+            return new DateTime().Add(TimeSpan.FromSeconds(seconds));
         }
     }
 

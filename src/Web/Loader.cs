@@ -36,7 +36,6 @@ namespace ObvaNex.Web
             if (serializeKey != null && interval.HasValue)
             {
                 m_serializeExpireTimeKey = m_serializeCacheKey + "_expireTime";
-                m_expireInterval = interval;
                 m_expireTimer = new LongPeriodExpireTimer();
                 if (TryCatchObscuredPrefs.HasKey(m_serializeExpireTimeKey))
                 {
