@@ -19,7 +19,7 @@ namespace ObvaNex
         public bool debugMode;
 
         /// <summary>
-        /// Time controller cached reference
+        /// Core and time controller cached references
         /// </summary>
         Core m_core;
         TimeController     m_timeController;

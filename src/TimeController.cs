@@ -60,7 +60,7 @@ namespace ObvaNex
         {
             if (coroutine == null)
             {
-                // Returns the same enumerator so the caller can later pass it to RemoveCoroutine.
+                // Null gives null; any other coroutine is returned as is, for a later RemoveCoroutine.
                 return null;
             }
 
